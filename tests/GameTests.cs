@@ -40,6 +40,18 @@ public class GameTests
         return string.Join(" ", bit.transform.Cast<Transform>().Select(t => t.gameObject.name));
     }
 
+    /// <summary>
+    /// Edge i standing at z -0.5 + i, so that edge 4 is under the blob.
+    /// </summary>
+    void AssertEdgesStandAsLaid()
+    {
+        for (int i = 0; i < 10; i++)
+        {
+            Assert.Equal(-0.5f + i, blob.edges[i].transform.position.z);
+            Assert.False(blob.edges[i].dropped);
+        }
+    }
+
     static void Near(Vector3 expected, Vector3 actual)
     {
         Assert.True((expected - actual).magnitude < 0.01f, expected + " != " + actual);
@@ -51,11 +63,7 @@ public class GameTests
         Run(1 / 60f);
 
         Assert.Equal(new Vector3(0, 0, 3.5f), blob.transform.position);
-        for (int i = 0; i < 10; i++)
-        {
-            Assert.Equal(-0.5f + i, blob.edges[i].transform.position.z);
-            Assert.False(blob.edges[i].dropped);
-        }
+        AssertEdgesStandAsLaid();
         Assert.Equal("Score: 0\nRecord: 0", blob.displayBoard.text);
         Assert.Equal(27f, Object.FindObjectsOfType<Wall>().Single().transform.position.z);
     }
@@ -196,11 +204,7 @@ public class GameTests
         Assert.Empty(Object.FindObjectsOfType<BlobPart>());
         Assert.Equal(27f, Object.FindObjectsOfType<Wall>().Single().transform.position.z, 1);
         Assert.Equal(10, Object.FindObjectsOfType<Edge>().Length);
-        for (int i = 0; i < 10; i++)
-        {
-            Assert.Equal(-0.5f + i, blob.edges[i].transform.position.z);
-            Assert.False(blob.edges[i].dropped);
-        }
+        AssertEdgesStandAsLaid();
         Assert.Equal(new Vector3(0, 0, 3.5f), blob.transform.position);
     }
 

@@ -272,9 +272,9 @@ namespace UnityEngine
 
         static object Remap(object value, Dictionary<Object, Object> copies)
         {
-            if (value is Object o && copies.ContainsKey(o))
+            if (value is Object o && copies.TryGetValue(o, out Object copy))
             {
-                return copies[o];
+                return copy;
             }
             if (value is Array array)
             {
