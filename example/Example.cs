@@ -120,7 +120,8 @@ public static class Example
             {
                 keys = keys.Take(keys.Length - 1).ToArray();
             }
-            for (int i = 0; i < System.Math.Max(1, (int)(seconds * 60 + 0.5f)) && !Application.hasQuit; i++)
+            int frames = System.Math.Max(1, (int)(seconds * 60 + 0.5f));
+            for (int i = 0; i < frames && !Application.hasQuit; i++)
             {
                 Engine.Frame(1 / 60f, keys);
             }

@@ -41,7 +41,11 @@ namespace UnityEngine
 
         public Vector3 normalized
         {
-            get { return magnitude > 1e-5f ? this * (1 / magnitude) : zero; }
+            get
+            {
+                float m = magnitude;
+                return m > 1e-5f ? this * (1 / m) : zero;
+            }
         }
 
         public static Vector3 operator +(Vector3 a, Vector3 b)
