@@ -319,13 +319,17 @@ public class Blob : MonoBehaviour
         Vector3 oldPos = pos;
         pos += dir.normalized;
 
-        // While stretching, the vacated cell and, if empty, the new cell become bits.
+        // While stretching, the vacated cell and the new cell become bits, each only if empty.
         if (shifting)
         {
-            GameObject g = Instantiate(bitPrefab);
-            g.transform.position = oldPos;
-            bits.Add(g.GetComponent<BlobPart>());
-            bits[bits.Count - 1].pos = oldPos;
+            GameObject g;
+            if (!IsTileAt(oldPos))
+            {
+                g = Instantiate(bitPrefab);
+                g.transform.position = oldPos;
+                bits.Add(g.GetComponent<BlobPart>());
+                bits[bits.Count - 1].pos = oldPos;
+            }
 
             if (!IsTileAt(pos))
             {

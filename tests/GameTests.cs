@@ -96,14 +96,14 @@ public class GameTests
     public void StretchingLeavesBitsThatBurstOnRelease()
     {
         Press("up", 2, true);
-        Assert.Equal(new[] { 0f, 1f, 2f }, blob.bits.Select(b => b.pos.y).Distinct());
+        Assert.Equal(new[] { 0f, 1f, 2f }, blob.bits.Select(b => b.pos.y));
         Assert.All(blob.bits, b => Assert.Equal(4, b.transform.Cast<Transform>().Count()));
         Run(1, "space");
         Near(new Vector3(0, 2, 3.5f), blob.transform.position);
 
         Run(1 / 60f);
         Assert.Empty(blob.bits);
-        Assert.Equal(12, Object.FindObjectsOfType<BlobParticle>().Length);
+        Assert.Equal(9, Object.FindObjectsOfType<BlobParticle>().Length);
         Assert.Empty(Object.FindObjectsOfType<BlobPart>());
         Run(1);
         Near(new Vector3(0, 0, 3.5f), blob.transform.position);
